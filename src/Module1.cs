@@ -306,7 +306,7 @@ internal partial class Module1
 
 	internal unsafe static StandardLibrary.cb* TrimBothEnds(StandardLibrary.cb* s)
 	{
-		return Module1.krv(Module1.krw(s));
+		return Module1.iuc(Module1.iud(s));
 	}
 
 	internal static unsafe int RoundedExpression(PBasic* a, LOC_exec* LINK)

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 
 internal partial class Module1
 {
@@ -13,10 +12,9 @@ internal partial class Module1
 		return *(double*)a;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsNaN(double num)
 	{
-		return (byte)((Module1._isnan(num) != 0) ? 1 : 0) != 0;
+		return Module1._isnan(num) != 0;
 	}
 
 	/// <summary>
@@ -67,12 +65,12 @@ internal partial class Module1
 		double num2 = 1.0;
 		while (true)
 		{
-			if ((num & 1u) != ulong.MinValue)
+			if ((num & 1u) != 0u)
 			{
 				num2 *= _X;
 			}
 			num >>= 1;
-			if (num == ulong.MinValue)
+			if (num == 0u)
 			{
 				break;
 			}
@@ -165,7 +163,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe uint GetBits(Phreeqc* a, uint bits, int position, int number)
 	{
-		return (bits >> position - number + 1 & ~(uint.MaxValue << number));
+		return (bits >> (position - number + 1)) & ~(uint.MaxValue << number);
 	}
 
 	internal static unsafe uint SetBit(Phreeqc* a, uint bits, int position, int value)
@@ -280,15 +278,15 @@ internal partial class Module1
 		CParser.TOKEN_TYPE result;
 		if (!Module1.okq(token))
 		{
-			if (Module1.isupper((int)(*Module1.pqu(token, 0uL))) != 0)
+			if (Module1.isupper(*Module1.pqu(token, 0uL)) != 0)
 			{
 				result = CParser.TOKEN_TYPE.TT_UPPER;
 			}
-			else if (Module1.islower((int)(*Module1.pqu(token, 0uL))) != 0)
+			else if (Module1.islower(*Module1.pqu(token, 0uL)) != 0)
 			{
 				result = CParser.TOKEN_TYPE.TT_LOWER;
 			}
-			else if (Module1.isdigit((int)(*Module1.pqu(token, 0uL))) == 0 && (int)(*Module1.pqu(token, 0uL)) != 46 && (int)(*Module1.pqu(token, 0uL)) != 45)
+			else if (Module1.isdigit(*Module1.pqu(token, 0uL)) == 0 && *Module1.pqu(token, 0uL) != '.' && *Module1.pqu(token, 0uL) != '-')
 			{
 				result = CParser.TOKEN_TYPE.TT_UNKNOWN;
 			}
@@ -599,7 +597,7 @@ internal partial class Module1
 			do
 			{
 				result = result * @base * @base * @base * @base * @base * @base * @base * @base;
-				num3 += uint.MaxValue;
+				num3--;
 			}
 			while (num3 > 0u);
 		}
@@ -611,7 +609,7 @@ internal partial class Module1
 				result *= @base;
 				num4--;
 			}
-			while ((uint)num4 > 0u);
+			while (num4 > 0);
 		}
 		if (exponent < 0)
 		{

@@ -75,19 +75,19 @@ internal partial class Module1
 		return s->data[s->position];
 	}
 
-	internal static unsafe void lzo(ulong io)
+	internal static unsafe void lzo(PHRQ_io* io)
 	{
-		((PHRQ_io*)io)->input = null;
+		io->input = null;
 	}
 
-	internal static unsafe void lzf(ulong io)
+	internal static unsafe void lzf(PHRQ_io* io)
 	{
-		((PHRQ_io*)io)->output = null;
+		io->output = null;
 	}
 
-	internal static unsafe void lzl(ulong io)
+	internal static unsafe void lzl(PHRQ_io* io)
 	{
-		StandardLibrary.cb* output = ((PHRQ_io*)io)->output;
+		StandardLibrary.cb* output = io->output;
 		if (output != null && output->size != 0uL)
 		{
 			Console.Out.Write(Marshal.PtrToStringUTF8((IntPtr)output->data));

@@ -9,7 +9,7 @@ internal partial class Module1
 
 	internal static unsafe double ReadDouble(cxxSurfDL* a)
 	{
-		return *(double*)a;
+		return a->value;
 	}
 
 	internal static bool IsNaN(double num)
@@ -114,9 +114,9 @@ internal partial class Module1
 		}
 		else
 		{
-			// The byte count is formed in long so a large N cannot overflow int. N <= 0 gives
+			// The byte count is formed in ulong so a large N cannot overflow int. N <= 0 gives
 			// null.
-			result = (int*)Module1.malloc((ulong)((long)N * 4L));
+			result = (int*)Module1.malloc((ulong)N * sizeof(int));
 		}
 		return result;
 	}
@@ -149,7 +149,7 @@ internal partial class Module1
 
 	internal static unsafe void WriteDouble(cxxSurfDL* a, double t)
 	{
-		*(double*)a = t;
+		a->value = t;
 	}
 
 	internal unsafe static StandardLibrary.cb* Trim(StandardLibrary.cb* s)
@@ -182,7 +182,7 @@ internal partial class Module1
 
 	internal static unsafe PHRQ_io* GetIo(Phreeqc* a)
 	{
-		return *(PHRQ_io**)a;
+		return a->io;
 	}
 
 	/// <summary>
@@ -269,7 +269,7 @@ internal partial class Module1
 	{
 		// The inner block is freed first because its address is read through v. Freeing v first
 		// would read freed memory.
-		Module1.free(*(void**)v);
+		Module1.free(v->content);
 		Module1.free(v);
 	}
 
@@ -386,29 +386,29 @@ internal partial class Module1
 
 	internal unsafe static void ForwardToIoFirst(Phreeqc* a)
 	{
-		ulong num = (ulong)(*(long*)a);
-		// A zero first word is skipped rather than forwarded.
-		if (num != ulong.MinValue)
+		PHRQ_io* io = a->io;
+		// A missing io is skipped rather than forwarded.
+		if (io != null)
 		{
-			Module1.lzo(num);
+			Module1.lzo(io);
 		}
 	}
 
 	internal unsafe static void ForwardToIoSecond(Phreeqc* a)
 	{
-		ulong num = (ulong)(*(long*)a);
-		if (num != ulong.MinValue)
+		PHRQ_io* io = a->io;
+		if (io != null)
 		{
-			Module1.lzf(num);
+			Module1.lzf(io);
 		}
 	}
 
 	internal unsafe static void ForwardToIoThird(Phreeqc* a)
 	{
-		ulong num = (ulong)(*(long*)a);
-		if (num != ulong.MinValue)
+		PHRQ_io* io = a->io;
+		if (io != null)
 		{
-			Module1.lzl(num);
+			Module1.lzl(io);
 		}
 	}
 
@@ -458,7 +458,7 @@ internal partial class Module1
 
 	internal static unsafe phase* CreatePhase(Phreeqc* a)
 	{
-		phase* ptr = (phase*)Module1.@new(1264uL);
+		phase* ptr = (phase*)Module1.@new((ulong)sizeof(phase));
 		phase* result;
 		bool flag = false;
 		try
@@ -494,12 +494,12 @@ internal partial class Module1
 	internal unsafe static int ComparePhaseName(void* ptr1, void* ptr2)
 	{
 		phase* ptr3 = *(phase**)ptr2;
-		return Module1.ofn((sbyte*)ptr1, *(sbyte**)ptr3);
+		return Module1.ofn((sbyte*)ptr1, ptr3->name);
 	}
 
 	internal static unsafe species* CreateSpecies(Phreeqc* a)
 	{
-		species* ptr = (species*)Module1.@new(1504uL);
+		species* ptr = (species*)Module1.@new((ulong)sizeof(species));
 		species* result;
 		bool flag = false;
 		try
@@ -528,7 +528,7 @@ internal partial class Module1
 
 	internal static unsafe logk* CreateLogK(Phreeqc* a)
 	{
-		logk* ptr = (logk*)Module1.@new(400uL);
+		logk* ptr = (logk*)Module1.@new((ulong)sizeof(logk));
 		logk* result;
 		bool flag = false;
 		try

@@ -23,17 +23,15 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static int c99_vsnprintf(sbyte* outBuf, ulong size, sbyte* format, sbyte* ap)
 	{
-		int num;
 		if (size != 0uL)
 		{
-			num = Module1._vsnprintf_s(outBuf, size, ulong.MaxValue, format, ap);
+			int num = Module1._vsnprintf_s(outBuf, size, ulong.MaxValue, format, ap);
 			if (num != -1)
 			{
 				return num;
 			}
 		}
-		num = Module1._vscprintf(format, ap);
-		return num;
+		return Module1._vscprintf(format, ap);
 	}
 
 	/// <summary>
@@ -96,12 +94,12 @@ internal partial class Module1
 		{
 			if (deltaq == 1)
 			{
-				iet(cv_mem);
+				Module1.iet(cv_mem);
 			}
 		}
 		else
 		{
-			ieu(cv_mem);
+			Module1.ieu(cv_mem);
 		}
 	}
 
@@ -128,18 +126,12 @@ internal partial class Module1
 
 	internal static unsafe int CheckLine(Phreeqc* a, sbyte* @string, int allow_empty, int allow_eof, int allow_keyword, int print)
 	{
-		int print2;
 		// A nonzero ire(a) suppresses printing whatever the caller asked for.
-		if (ire(a) == 0)
+		if (Module1.ire(a) != 0)
 		{
-			print2 = print;
+			print = 0;
 		}
-		else
-		{
-			print2 = 0;
-		}
-		print = print2;
-		return irg(a, @string, allow_empty, allow_eof, allow_keyword, print);
+		return Module1.irg(a, @string, allow_empty, allow_eof, allow_keyword, print);
 	}
 
 	internal static double abs(double _X)
@@ -326,7 +318,7 @@ internal partial class Module1
 	internal static unsafe void SkipIntegerAndRequire(PBasic* a, LOC_exec* LINK)
 	{
 		Module1.RoundedFactor(a, LINK);
-		Module1.ktf(a, 11, LINK);
+		Module1.ktf(a, PBasic.tokcomma, LINK);
 	}
 
 	internal static unsafe int ZeroResult(PBasic* a)
@@ -435,7 +427,7 @@ internal partial class Module1
 
 	internal unsafe static void denfree(double** a)
 	{
-		// Same order as above: free the data block, then the pointer array holding it.
+		// Free the data block first, then the pointer array holding it.
 		Module1.free(*a);
 		Module1.free(a);
 	}

@@ -160,16 +160,16 @@ internal partial class Module1
 
 	internal static unsafe uint SetBit(Phreeqc* a, uint bits, int position, int value)
 	{
-		uint num = 1u << position;
+		uint result = 1u << position;
 		if (value == 0)
 		{
-			num = ~num & bits;
+			result = ~result & bits;
 		}
 		else
 		{
-			num |= bits;
+			result |= bits;
 		}
-		return num;
+		return result;
 	}
 
 	internal static unsafe PHRQ_io* GetIo(Phreeqc* a)
@@ -205,38 +205,38 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// x0 always stays on the side whose residual has the same sign as num. A bracket 0.1 wide
+	/// x0 always stays on the side whose residual has the same sign as residual0. A bracket 0.1 wide
 	/// stops after 24 halvings, since 0.1/2^24 is about 6e-9, below 1e-8. It returns the midpoint.
 	/// </summary>
 	internal static unsafe double BisectRoot(Phreeqc* a, double a0, double a1, double x0, double x1, double kc, double kb, double xcaq, double xbaq)
 	{
-		double num = Module1.SolidSolutionResidual(a, x0, a0, a1, kc, kb, xcaq, xbaq);
-		double num2 = x1 - x0;
-		int num3 = 0;
-		double num5;
-		double num4;
+		double residual0 = Module1.SolidSolutionResidual(a, x0, a0, a1, kc, kb, xcaq, xbaq);
+		double step = x1 - x0;
+		int iterations = 0;
+		double mid;
+		double residualMid;
 		do
 		{
-			num2 *= 0.5;
-			num5 = num2 + x0;
-			num4 = Module1.SolidSolutionResidual(a, num5, a0, a1, kc, kb, xcaq, xbaq);
-			if (num2 < 1E-08)
+			step *= 0.5;
+			mid = step + x0;
+			residualMid = Module1.SolidSolutionResidual(a, mid, a0, a1, kc, kb, xcaq, xbaq);
+			if (step < 1E-08)
 			{
 				break;
 			}
-			if (num4 == 0.0)
+			if (residualMid == 0.0)
 			{
 				break;
 			}
-			if (num4 * num >= 0.0)
+			if (residualMid * residual0 >= 0.0)
 			{
-				x0 = num5;
-				num = num4;
+				x0 = mid;
+				residual0 = residualMid;
 			}
-			num3++;
+			iterations++;
 		}
-		while (num3 < 100);
-		return num2 + x0;
+		while (iterations < 100);
+		return step + x0;
 	}
 
 	internal static unsafe double SolidSolutionResidual(Phreeqc* a, double xb, double a0, double a1, double kc, double kb, double xcaq, double xbaq)

@@ -378,7 +378,7 @@ internal partial class Module1
 
 	internal unsafe static void ForwardToIoFirst(Phreeqc* a)
 	{
-		PHRQ_io* io = a->io;
+		PHRQ_io* io = Module1.GetIo(a);
 		// A missing io is skipped rather than forwarded.
 		if (io != null)
 		{
@@ -388,7 +388,7 @@ internal partial class Module1
 
 	internal unsafe static void ForwardToIoSecond(Phreeqc* a)
 	{
-		PHRQ_io* io = a->io;
+		PHRQ_io* io = Module1.GetIo(a);
 		if (io != null)
 		{
 			Module1.lzf(io);
@@ -397,7 +397,7 @@ internal partial class Module1
 
 	internal unsafe static void ForwardToIoThird(Phreeqc* a)
 	{
-		PHRQ_io* io = a->io;
+		PHRQ_io* io = Module1.GetIo(a);
 		if (io != null)
 		{
 			Module1.lzl(io);
